@@ -74,8 +74,8 @@ public class JobTests {
 		Assert.Contains("controls: colorPicker colorShower\n", screen);
 		Assert.StartsWith("camera (0.00, 8.20, -5.40)", screen);
 		Assert.Equal(Color.blue, Find("cube0").renderer.material.color);
-		Run("press colorr", "tap 100 300", "press colorShower", "press cuber");
-		Assert.Equal(new Color(16 / 63f, 32 / 63f, 0.5f), Find("cube1").renderer.material.color);
+		Run("press colorr", "tap 100 150", "press colorShower", "press cuber");
+		Assert.Equal(new Color(16 / 63f, 48 / 63f, 0.5f), Find("cube1").renderer.material.color);
 	}
 
 	[Fact]
