@@ -74,8 +74,8 @@ public static class Host {
 			return Frame(Number(1, 0.02f));
 		case "press" when words.Length > 1:
 			var (_, r) = GUI.drawn.LastOrDefault(d => d.name == words[1]);
-			var target = GameObject.Find(words[1]);
 			if (r.width > 0) return Frame(0.02f, Tap(r.x + r.width / 2, r.y + r.height / 2));
+			var target = GameObject.Find(words[1]);
 			if (!target) return "no control or object is named " + words[1];
 			var point = view.WorldToScreenPoint(target.transform.position);
 			return Frame(0.02f, Tap(point.x, Screen.height - point.y));
