@@ -109,6 +109,7 @@ public class control : MonoBehaviour {
 					// Layer 0 marks the block under control, so placement rays and overlap checks
 					// ignore it. Placed blocks are moved to layer 1.
 					last.gameObject.layer = 0;
+					last.rigidbody.isKinematic = true;
 					arrows.transform.parent = last;
 					arrows.transform.localPosition = Vector3.zero;
 					arrows.transform.localRotation = Quaternion.identity;
@@ -157,6 +158,7 @@ public class control : MonoBehaviour {
 				if (!bomb) {
 					if (GUI.Button(new Rect(Screen.width*0.02f, Screen.height*0.54f, Screen.height*0.15f, Screen.height*0.15f), string.Empty, bombr)) {
 						last.gameObject.layer = 1;
+						if (last.rigidbody) last.rigidbody.isKinematic = !gravityOn;
 						last = ((GameObject)Instantiate(Resources.Load("bomb"), getPlace(Vector3.up),Quaternion.identity)).transform;
 						bomb = true;
 						toogl = false;toogle = toogleOn;
@@ -265,7 +267,7 @@ public class control : MonoBehaviour {
 		// The ray starts 200 units above and hits only layers 1 and 2. The block being moved is
 		// kept on layer 0, so the ray never hits it. The result sits one unit above the top object
 		// the ray hits.
-		Physics.Raycast(pos+Vector3.up*200, Vector3.down, out hit, float.MaxValue, (1<<1)|(1<<2));
+		if (!Physics.Raycast(pos+Vector3.up*200, Vector3.down, out hit, float.MaxValue, (1<<1)|(1<<2))) return pos;
 		return new Vector3(pos.x, hit.transform.position.y+1,pos.z);
 	}
 	

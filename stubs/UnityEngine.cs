@@ -65,7 +65,6 @@ public class Object {
 		g.components.AddRange(p.components.Skip(1).Select(c => c.Copy(g)));
 		if (g.renderer) g.renderer.material = new Material { color = p.renderer.material.color };
 		g.transform.position = position;
-		g.transform.rotation = rotation;
 		return g;
 	}
 	public static void Destroy(Object obj, float t = 0) => obj.doom = Time.time + t;
@@ -280,7 +279,6 @@ public static class Application {
 	public static Action level;
 	static bool load;
 	public static void LoadLevel(int index) { loadedLevel = index; load = true; }
-	// True when the frame loaded the level anew.
 	public static bool Frame(float seconds) {
 		GUI.drawn.Clear();
 		GUI.labels.Clear();

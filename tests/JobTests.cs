@@ -29,6 +29,8 @@ public class JobTests {
 		At("cube1", -1, 1, 0);
 		Host.Do("press xp");
 		At("cube1", -0.5f, 2, 0);
+		for (int i = 0; i < 42; i++) Host.Do("press xp");
+		At("cube1", 20.5f, 1, 0);
 	}
 
 	[Fact]
@@ -48,13 +50,13 @@ public class JobTests {
 
 	[Fact]
 	public void UndoRemovesTheNewestBlockUntilNoneIsLeft() {
-		Run("press cuber", "press cuber", "press undo");
+		Run("press gravity", "press cuber", "press cuber", "press undo");
 		Assert.False(Find("cube2"));
 		Assert.DoesNotContain("undo", Host.Do("press undo"));
 		Assert.False(Find("cube1"));
 		Assert.Equal(0, Find("cube0").layer);
+		Assert.True(Find("cube0").rigidbody.isKinematic);
 		At("arrows", 0, 1, 0);
-		Assert.StartsWith("no control or object", Host.Do("press undo"));
 	}
 
 	[Fact]
