@@ -284,7 +284,7 @@ public class control : MonoBehaviour {
 			}
 		}
 		// The effect object is destroyed after 10 seconds.
-		Destroy((GameObject)Instantiate(explosion, last.position, Quaternion.identity), 10);
+		Destroy(Instantiate(explosion, last.position, Quaternion.identity), 10);
 		// The bomb is hidden and made non-solid instead of destroyed, because last still refers to
 		// it.
 		last.renderer.enabled = false;
