@@ -250,16 +250,16 @@ public class control : MonoBehaviour {
 		}
 	}
 	
-	Vector3 getPlace(Vector3 addr) {
-		Vector3 refT = last.position+addr;
-		Vector3 ret = getHeight(refT);
+	Vector3 getPlace(Vector3 offset) {
+		Vector3 target = last.position+offset;
+		Vector3 ret = getHeight(target);
 		// The block snaps to the height found below when that lies lower than the target (it drops
 		// onto the surface) or when the target overlaps a placed block on layer 1 (it climbs on
 		// top). Otherwise it keeps the target position.
-		if (ret.y<refT.y || Physics.CheckSphere(refT, 0.49f, 1<<1)) {
+		if (ret.y<target.y || Physics.CheckSphere(target, 0.49f, 1<<1)) {
 			return ret;
 		} else {
-			return refT;
+			return target;
 		}
 	}
 	Vector3 getHeight(Vector3 pos) {
